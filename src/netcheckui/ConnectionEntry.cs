@@ -77,16 +77,14 @@ namespace netcheckui
 
 
         /// <summary>
-        /// The two formats differ only in where the period falls around the state, so a failed
-        /// entry reads "=&gt; Failure. 0 ms." and an untested one "=&gt; Not run 0. ms."; AddInfo
-        /// itself is never printed.
+        /// AddInfo itself is never printed.
         /// </summary>
         public override string ToString()
         {
             if (AddInfo.Length > 0)
                 return string.Format("{4} {0} IP: {1} Port: {2} => {3}. {5} ms.", new object[] { Name, IP, Port, StateString(), StateSymbol(), ResponseTime });
             else
-                return string.Format("{4} {0} IP: {1} Port: {2} => {3} {5}. ms.", new object[] { Name, IP, Port, StateString(), StateSymbol(), ResponseTime });
+                return string.Format("{4} {0} IP: {1} Port: {2} => {3}. {5} ms.", new object[] { Name, IP, Port, StateString(), StateSymbol(), ResponseTime });
         }
     }
 }
