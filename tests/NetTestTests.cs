@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using netcheckui;
+using Xunit;
+
+namespace netcheckui.Tests
+{
+    public class NetTestTests
+    {
+        private static TcpListener OpenListener()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            return listener;
+        }
+
+        private static string PortOf(TcpListener listener)
+        {
+            return ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+        }
+
+        /// <summary>
+        /// A port that a listener took and then released, so nothing answers on it.
+        /// </summary>
+        private static string ClosedPort()
+        {
+            TcpListener listener = OpenListener();
+            string port = PortOf(listener);
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void StartPrintsALineForEachEntry()
+        {
+            TcpListener listener = OpenListener();
+            string open = PortOf(listener);
+            string closed = ClosedPort();
+            ProcessStartInfo info = new ProcessStartInfo("dotnet");
+            info.ArgumentList.Add(System.IO.Path.Combine(AppContext.BaseDirectory, "netcheckui.dll"));
+            foreach (string arg in new string[] { "web", "127.0.0.1", open, "closed", "127.0.0.1", closed })
+            {
+                info.ArgumentList.Add(arg);
+            }
+            info.RedirectStandardOutput = true;
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Matches(@"\+ web IP: 127\.0\.0\.1 Port: " + open + @" => Success\. \d+ ms\.", output);
+                Assert.Contains("! closed IP: 127.0.0.1 Port: " + closed + " => Failure. 0 ms.", output);
+            }
+            listener.Stop();
+        }
+
+        [Fact]
+        public void ExecuteTestRunsOnlyTheFirstMaxEntries()
+        {
+            TcpListener listener = OpenListener();
+            ConnectionEntry[] entries = new ConnectionEntry[]
+            {
+                new ConnectionEntry("a", "127.0.0.1", PortOf(listener)),
+                new ConnectionEntry("b", "127.0.0.1", PortOf(listener))
+            };
+            new NetTest().ExecuteTest(entries, 1);
+            Assert.Equal(ConnectionEntry.ConnectionState.OK_RUN, entries[0].State);
+            Assert.Equal(ConnectionEntry.ConnectionState.NOT_RUN, entries[1].State);
+            listener.Stop();
+        }
+
+        [Fact]
+        public void ThreadedTestOfOneEntryHoldsItsResultOnReturn()
+        {
+            TcpListener listener = OpenListener();
+            ConnectionEntry open = new ConnectionEntry("open", "127.0.0.1", PortOf(listener));
+            ConnectionEntry closed = new ConnectionEntry("closed", "127.0.0.1", ClosedPort());
+            NetTest.ExecuteThreadedTest(open);
+            NetTest.ExecuteThreadedTest(closed);
+            Assert.Equal(ConnectionEntry.ConnectionState.OK_RUN, open.State);
+            Assert.Equal(ConnectionEntry.ConnectionState.FAIL_RUN, closed.State);
+            Assert.NotEmpty(closed.AddInfo);
+            listener.Stop();
+        }
+
+        [Fact]
+        public void ThreadedTestOfEntriesFillsThemOnTheWorker()
+        {
+            TcpListener listener = OpenListener();
+            ConnectionEntry[] entries = new ConnectionEntry[]
+            {
+                new ConnectionEntry("a", "127.0.0.1", PortOf(listener)),
+                new ConnectionEntry("b", "127.0.0.1", ClosedPort())
+            };
+            NetTest.ExecuteThreadedTest(entries, 2);
+            DateTime deadline = DateTime.Now.AddSeconds(5);
+            while (entries[1].State == ConnectionEntry.ConnectionState.NOT_RUN && DateTime.Now < deadline)
+            {
+                Thread.Sleep(10);
+            }
+            Assert.Equal(ConnectionEntry.ConnectionState.OK_RUN, entries[0].State);
+            Assert.Equal(ConnectionEntry.ConnectionState.FAIL_RUN, entries[1].State);
+            listener.Stop();
+        }
+
+        [Fact]
+        public void ResetStateClearsAFailedRun()
+        {
+            ConnectionEntry entry = new ConnectionEntry("closed", "127.0.0.1", ClosedPort());
+            new NetTest().ExecuteTest(entry);
+            entry.ResetState();
+            Assert.Empty(entry.AddInfo);
+            Assert.StartsWith("?", entry.ToString());
+            Assert.Contains("Not run", entry.ToString());
+        }
+    }
+}
