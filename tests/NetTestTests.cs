@@ -1,9 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using netcheckui;
 using Xunit;
 
 namespace netcheckui.Tests
@@ -39,12 +39,7 @@ namespace netcheckui.Tests
             TcpListener listener = OpenListener();
             string open = PortOf(listener);
             string closed = ClosedPort();
-            ProcessStartInfo info = new ProcessStartInfo("dotnet");
-            info.ArgumentList.Add(System.IO.Path.Combine(AppContext.BaseDirectory, "netcheckui.dll"));
-            foreach (string arg in new string[] { "web", "127.0.0.1", open, "closed", "127.0.0.1", closed })
-            {
-                info.ArgumentList.Add(arg);
-            }
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", new string[] { Path.Combine(AppContext.BaseDirectory, "netcheckui.dll"), "web", "127.0.0.1", open, "closed", "127.0.0.1", closed });
             info.RedirectStandardOutput = true;
             using (Process process = Process.Start(info))
             {
@@ -95,11 +90,7 @@ namespace netcheckui.Tests
                 new ConnectionEntry("b", "127.0.0.1", ClosedPort())
             };
             NetTest.ExecuteThreadedTest(entries, 2);
-            DateTime deadline = DateTime.Now.AddSeconds(5);
-            while (entries[1].State == ConnectionEntry.ConnectionState.NOT_RUN && DateTime.Now < deadline)
-            {
-                Thread.Sleep(10);
-            }
+            SpinWait.SpinUntil(() => entries[1].State != ConnectionEntry.ConnectionState.NOT_RUN, 5000);
             Assert.Equal(ConnectionEntry.ConnectionState.OK_RUN, entries[0].State);
             Assert.Equal(ConnectionEntry.ConnectionState.FAIL_RUN, entries[1].State);
             listener.Stop();
