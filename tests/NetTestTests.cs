@@ -63,6 +63,11 @@ namespace netcheckui.Tests
             new NetTest().ExecuteTest(entries, 1);
             Assert.Equal(ConnectionEntry.ConnectionState.OK_RUN, entries[0].State);
             Assert.Equal(ConnectionEntry.ConnectionState.NOT_RUN, entries[1].State);
+            using (Socket accepted = listener.AcceptSocket())
+            {
+                accepted.ReceiveTimeout = 2000;
+                Assert.Equal(0, accepted.Receive(new byte[1])); // the tester closed its socket
+            }
             listener.Stop();
         }
 

@@ -30,7 +30,7 @@ namespace netcheckui
             {
                 DateTime dt1 = DateTime.Now;
                 long t1 = dt1.Ticks;
-                Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // Only the send timeout is set, so it does not bound how long Connect may block.
                 sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, 1000);
                 // Parse and Convert.ToInt32 throw FormatException on bad text, which the
