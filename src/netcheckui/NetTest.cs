@@ -28,8 +28,7 @@ namespace netcheckui
         {
             try
             {
-                DateTime dt1 = DateTime.Now;
-                long t1 = dt1.Ticks;
+                long t1 = DateTime.Now.Ticks;
                 using Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // Only the send timeout is set, so it does not bound how long Connect may block.
                 sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, 1000);
@@ -38,8 +37,7 @@ namespace netcheckui
                 IPAddress ipAddress = IPAddress.Parse(entry.IP);
                 sock.Connect(ipAddress, System.Convert.ToInt32(entry.Port));
                 entry.State = ConnectionEntry.ConnectionState.OK_RUN;
-                DateTime dt2 = DateTime.Now;
-                long t2 = dt2.Ticks;
+                long t2 = DateTime.Now.Ticks;
                 // Ticks are 100 ns, so dividing by 10000 gives milliseconds: 2500000 ticks gives
                 // 250 ms.
                 entry.ResponseTime = (int)((t2 - t1) / 10000);
@@ -63,7 +61,7 @@ namespace netcheckui
             par.entries = entries;
             par.max = max;
             Thread t1 = new Thread(ThreadProcAll);
-            t1.Start((object)par);
+            t1.Start(par);
         }
 
         /// <summary>
