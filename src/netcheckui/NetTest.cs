@@ -40,7 +40,7 @@ namespace netcheckui
                 long t2 = DateTime.Now.Ticks;
                 // Ticks are 100 ns, so dividing by 10000 gives milliseconds: 2500000 ticks gives
                 // 250 ms.
-                entry.ResponseTime = (int)((t2 - t1) / 10000);
+                entry.ResponseTime = (int)((t2 - t1) / TimeSpan.TicksPerMillisecond);
             }
             catch (SocketException exp)
             {
