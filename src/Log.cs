@@ -14,11 +14,7 @@ class Log : IDisposable
 
     private void CloseWriter()
     {
-        StreamWriter streamWriter = this.writer;
-        if (streamWriter != null)
-        {
-            streamWriter.Close();
-        }
+        this.writer?.Close();
     }
 
     /// <summary>
@@ -29,11 +25,7 @@ class Log : IDisposable
     {
         if (disposing)
         {
-            StreamWriter streamWriter = this.writer;
-            if (streamWriter != null)
-            {
-                streamWriter.Close();
-            }
+            this.writer?.Close();
         }
     }
     public void Dispose() {
