@@ -82,9 +82,9 @@ namespace netcheckui
         public override string ToString()
         {
             if (AddInfo.Length > 0)
-                return string.Format("{4} {0} IP: {1} Port: {2} => {3}. {5} ms.", new object[] { Name, IP, Port, StateString(), StateSymbol(), ResponseTime });
+                return string.Format("{4} {0} IP: {1} Port: {2} => {3}. {5} ms.", Name, IP, Port, StateString(), StateSymbol(), ResponseTime);
             else
-                return string.Format("{4} {0} IP: {1} Port: {2} => {3}. {5} ms.", new object[] { Name, IP, Port, StateString(), StateSymbol(), ResponseTime });
+                return string.Format("{4} {0} IP: {1} Port: {2} => {3}. {5} ms.", Name, IP, Port, StateString(), StateSymbol(), ResponseTime);
         }
     }
 }
